@@ -19,7 +19,7 @@ public abstract class RootUpdatableRepository<TDataModel, TDataModelKey, TEntity
         IRepositoryServicesAggregate services,
         DBId dbUid,
         string sqlTableName)
-        : base(services: services, dbUid: dbUid, initTableMapper: true, sqlTableName: sqlTableName) {
+        : base(services: services, dbUid: dbUid, updatableDbWorker: true, sqlTableName: sqlTableName) {
     }
 
     // ---------- Delete ------------------------------------------------

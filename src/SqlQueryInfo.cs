@@ -10,7 +10,7 @@ public class SqlQueryInfo
 {
     #region Constructor
 
-    public SqlQueryInfo(String sqlText, dynamic? queryParameters)
+    public SqlQueryInfo(String sqlText, dynamic? queryParameters = null)
     {
         // Rejects null, empty and whitespace-only text before it is flattened.
         if (String.IsNullOrWhiteSpace(sqlText))

@@ -621,7 +621,7 @@ sealed public class TableMapping<TEntity, TEntityKey> where TEntity : IEntity wh
         {
             throw new InvalidOperationException(CB_Data_Repositories
                                                     .TableMapping_PkFieldsMissing
-                                                    .ToFormatInvariant(typeof(TEntityKey)));
+                                                    .ToFormatInvariant(typeof(TEntity), typeof(TEntityKey)));
         }
     }
 

@@ -60,11 +60,11 @@ public sealed class TableMappingCache : ITableMappingCache
     {
         string key = MappingHelper.BuildKey<TEntity, TEntityKey>();
 
-        // A missing mapping throws rather than returning null, and the message carries the key
-        // that was looked up.
+        // A missing mapping throws rather than returning null, and the message names the entity
+        // and key types that were looked up.
         if (!_cache.TryGetValue(key, out object? value))
         {
-            throw new InvalidOperationException(CB_Data_Repositories.TableMappingCache_MissingMapping.ToFormatInvariant(key));
+            throw new InvalidOperationException(CB_Data_Repositories.TableMappingCache_MissingMapping.ToFormatInvariant(typeof(TEntity), typeof(TEntityKey)));
         }
 
         // The cast succeeds as long as values are only added through StoreTableMapping with the
