@@ -36,7 +36,7 @@ public sealed partial class SqlServerStandInCommand : SqliteCommand
         if (output.Success)
         {
             var returning = output.Groups["columns"].Value.Replace("INSERTED.", "", StringComparison.OrdinalIgnoreCase);
-            sql = Output().Replace(sql, " ").TrimEnd().TrimEnd(';') + " RETURNING " + returning + ";";
+            sql = (sql[..output.Index] + " " + sql[(output.Index + output.Length)..]).TrimEnd().TrimEnd(';') + " RETURNING " + returning + ";";
         }
 
         return sql;

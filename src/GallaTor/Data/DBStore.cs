@@ -23,7 +23,8 @@ public sealed class DBStore : IDbStore
     /// <inheritdoc/>
     public T? NewWorker<T>(DBId dbId) where T : DapperDBWorker
     {
-        return NewWorker<T>(dbId, _settingsStore.GetConnectionString(dbId));
+        var connectionString = _settingsStore.GetConnectionString(dbId);
+        return connectionString is null ? null : CreateWorker<T>(dbId, connectionString);
     }
 
     /// <inheritdoc/>
@@ -37,16 +38,11 @@ public sealed class DBStore : IDbStore
 
         var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
         builder["ApplicationIntent"] = "ReadOnly";
-        return NewWorker<T>(dbId, builder.ConnectionString);
+        return CreateWorker<T>(dbId, builder.ConnectionString);
     }
 
-    private T? NewWorker<T>(DBId dbId, string? connectionString) where T : DapperDBWorker
+    private T CreateWorker<T>(DBId dbId, string connectionString) where T : DapperDBWorker
     {
-        if (connectionString is null)
-        {
-            return null;
-        }
-
         var connection = _providerFactory.CreateConnection()!;
         connection.ConnectionString = connectionString;
         return (T)Activator.CreateInstance(typeof(T), connection, dbId)!;
