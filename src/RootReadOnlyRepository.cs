@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using GallaTor.Data.Constructs;
@@ -299,11 +300,11 @@ namespace GallaTor.Data.Repositories
             // untouched without scanning it.
             if (effectiveTableName != _sqlTableName)
             {
-                // The replacement is a plain ordinal substring replace over the whole SQL text, so
-                // every occurrence is prefixed, including occurrences inside longer identifiers or
-                // literals that contain the table name. A text that already holds the prefixed
-                // name would be prefixed a second time.
-                return sqlText.Replace(_sqlTableName, effectiveTableName);
+                // Only whole occurrences of the name are prefixed: string literals are kept as
+                // they are, and so is a name inside a longer identifier or after a dot, as in a
+                // name that already holds the prefix.
+                return Regex.Replace(sqlText, "'[^']*'|(?<![\\w.@\\[])" + Regex.Escape(_sqlTableName) + "(?!\\w)",
+                    match => match.Value[0] == '\'' ? match.Value : effectiveTableName);
             }
             return sqlText;
         }

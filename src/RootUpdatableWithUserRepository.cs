@@ -7,8 +7,8 @@ namespace GallaTor.Data.Repositories;
 /// <summary>
 /// Base for repositories whose writes must be attributed to a user. Each insert or update overload
 /// opens a database session, stores the user's identifier in the session context under "UserID",
-/// runs the matching base operation in that session, and then closes the session. The overloads
-/// differ only in the base call they wrap and in what they return.
+/// runs the matching base operation in that session, and then closes the session, even when the
+/// operation throws. The overloads differ only in the base call they wrap and in what they return.
 /// </summary>
 public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
     TEntity, TEntityKey> :
@@ -51,19 +51,22 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         // The session handle is kept so that the same session is the one closed once the base call
         // has finished.
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        // "UserID" is the key under which the identifier is stored. Any reader of the session
-        // context must use this exact spelling, so changing it here would stop the attribution.
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            // "UserID" is the key under which the identifier is stored. Any reader of the session
+            // context must use this exact spelling, so changing it here would stop the attribution.
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        // The base operation runs inside the session just opened, so it sees the "UserID" value
-        // set above.
-        var inserted = await base.InternalInsertAsync(dataModel, cancellationToken);
-
-        // The session is closed only after the base call returns, so the context stays in place
-        // for the whole write.
-        DB.CloseDbSession(session);
-
-        return inserted;
+            // The base operation runs inside the session just opened, so it sees the "UserID" value
+            // set above.
+            return await base.InternalInsertAsync(dataModel, cancellationToken);
+        }
+        finally
+        {
+            // The session is closed only once the base call has returned or thrown, so the context
+            // stays in place for the whole write and does not outlive it.
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -73,13 +76,16 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var inserted = await base.InternalInsertAsync(entity, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return inserted;
+            return await base.InternalInsertAsync(entity, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -89,26 +95,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var key = await base.InternalInsertGetKeyAsync(dataModel, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return key;
+            return await base.InternalInsertGetKeyAsync(dataModel, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<TDataModelKey?> InternalInsertGetKeyAsync(TEntity entity,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var key = await base.InternalInsertGetKeyAsync(entity, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return key;
+            return await base.InternalInsertGetKeyAsync(entity, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -119,26 +131,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var newDataModel = await base.InternalInsertGetDataModelAsync(dataModel, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return newDataModel;
+            return await base.InternalInsertGetDataModelAsync(dataModel, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<TDataModel?> InternalInsertGetDataModelAsync(TEntity entity,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var dataModel = await base.InternalInsertGetDataModelAsync(entity, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return dataModel;
+            return await base.InternalInsertGetDataModelAsync(entity, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -148,26 +166,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var inserted = await base.InternalInsertManyAsync(dataModels, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return inserted;
+            return await base.InternalInsertManyAsync(dataModels, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<Boolean> InternalInsertManyAsync(IEnumerable<TEntity> entities,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var inserted = await base.InternalInsertManyAsync(entities, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return inserted;
+            return await base.InternalInsertManyAsync(entities, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -177,26 +201,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var inserted = await base.InternalInsertWithPkAsync(dataModel, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return inserted;
+            return await base.InternalInsertWithPkAsync(dataModel, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<Boolean> InternalInsertWithPkAsync(TEntity entity,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var inserted = await base.InternalInsertWithPkAsync(entity, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return inserted;
+            return await base.InternalInsertWithPkAsync(entity, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -206,26 +236,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var newDataModel = await base.InternalInsertGetDataModelWithPkAsync(dataModel, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return newDataModel;
+            return await base.InternalInsertGetDataModelWithPkAsync(dataModel, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<TDataModel?> InternalInsertGetDataModelWithPkAsync(TEntity entity,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var dataModel = await base.InternalInsertGetDataModelWithPkAsync(entity, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return dataModel;
+            return await base.InternalInsertGetDataModelWithPkAsync(entity, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -235,26 +271,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var inserted = await base.InternalInsertManyWithPkAsync(dataModels, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return inserted;
+            return await base.InternalInsertManyWithPkAsync(dataModels, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<Boolean> InternalInsertManyWithPkAsync(IEnumerable<TEntity> entities,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var inserted = await base.InternalInsertManyWithPkAsync(entities, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return inserted;
+            return await base.InternalInsertManyWithPkAsync(entities, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -265,26 +307,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var updated = await base.InternalUpdateAsync(dataModel, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return updated;
+            return await base.InternalUpdateAsync(dataModel, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<Boolean> InternalUpdateAsync(TEntity entity,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var updated = await base.InternalUpdateAsync(entity, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return updated;
+            return await base.InternalUpdateAsync(entity, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -295,26 +343,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var newDataModel = await base.InternalUpdateGetDataModelAsync(dataModel, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return newDataModel;
+            return await base.InternalUpdateGetDataModelAsync(dataModel, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<TDataModel?> InternalUpdateGetDataModelAsync(TEntity entity,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var dataModel = await base.InternalUpdateGetDataModelAsync(entity, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return dataModel;
+            return await base.InternalUpdateGetDataModelAsync(entity, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     /// <summary>
@@ -324,26 +378,32 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var updated = await base.InternalUpdateManyAsync(dataModels, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return updated;
+            return await base.InternalUpdateManyAsync(dataModels, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     protected async Task<Boolean> InternalUpdateManyAsync(IEnumerable<TEntity> entities,
         UserId userId, CancellationToken cancellationToken = default)
     {
         var session = await DB.StartDbSessionAsync(cancellationToken);
-        DB.SetSessionContext("UserID", userId.UsrId);
+        try
+        {
+            DB.SetSessionContext("UserID", userId.UsrId);
 
-        var updated = await base.InternalUpdateManyAsync(entities, cancellationToken);
-
-        DB.CloseDbSession(session);
-
-        return updated;
+            return await base.InternalUpdateManyAsync(entities, cancellationToken);
+        }
+        finally
+        {
+            DB.CloseDbSession(session);
+        }
     }
 
     #endregion

@@ -40,9 +40,15 @@ public interface IProductCatalog : IDataSelect<ProductModel, ProductModelKey>;
 public sealed class ProductCatalog(IRepositoryServicesAggregate services)
     : BaseSelectOnlyRepository<ProductModel, ProductModelKey, Product, ProductKey>(services, Databases.Sales, "dbo.Product"), IProductCatalog;
 
-public interface IArchivedProductRepository : IDataCrudOperations<ProductModel, ProductModelKey>, IDapperDbTransaction;
+public interface IArchivedProductRepository : IDataCrudOperations<ProductModel, ProductModelKey>, IDapperDbTransaction
+{
+    Task<IEnumerable<dynamic>> GetOriginsAsync();
+}
 public sealed class ArchivedProductRepository(IRepositoryServicesAggregate services)
-    : BaseCrudRepository<ProductModel, ProductModelKey, Product, ProductKey>(services, Databases.Archive, "dbo.Product"), IArchivedProductRepository;
+    : BaseCrudRepository<ProductModel, ProductModelKey, Product, ProductKey>(services, Databases.Archive, "dbo.Product"), IArchivedProductRepository
+{
+    public Task<IEnumerable<dynamic>> GetOriginsAsync() => DB.QueryAsync(RewriteSqlTableName($"SELECT 'dbo.Product' AS Origin, Name FROM {SqlTableName};"));
+}
 
 public interface IMissingDatabaseCatalog : IDataSelect<ProductModel, ProductModelKey>;
 public sealed class MissingDatabaseCatalog(IRepositoryServicesAggregate services)
@@ -117,9 +123,15 @@ public record TagModel : TagModelKey, ITypedDataModel<TagModelKey, TagModel>
     public DateTime DMaj { get; set; }
 }
 
-public interface ITagRepository : IDataCrudOperationsWithPkAndUser<TagModel, TagModelKey>;
+public interface ITagRepository : IDataCrudOperationsWithPkAndUser<TagModel, TagModelKey>
+{
+    Task<int?> GetSessionUserAsync();
+}
 public sealed class TagRepository(IRepositoryServicesAggregate services)
-    : BaseCrudWithPkAndUserRepository<TagModel, TagModelKey, Tag, TagKey>(services, Databases.Sales, "dbo.Tag"), ITagRepository;
+    : BaseCrudWithPkAndUserRepository<TagModel, TagModelKey, Tag, TagKey>(services, Databases.Sales, "dbo.Tag"), ITagRepository
+{
+    public Task<int?> GetSessionUserAsync() => DB.QuerySingleAsync<int?>("SELECT CONVERT(int, SESSION_CONTEXT(N'UserID'));");
+}
 
 // A key-only entity, and a key type with no property.
 public class ProductTagKey : IEntityKey { public int ProductId { get; set; } public string? TagCode { get; set; } }

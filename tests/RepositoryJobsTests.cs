@@ -1,3 +1,4 @@
+using System.Data.Common;
 using GallaTor.Data;
 using GallaTor.Data.Repositories;
 using GallaTor.Domain.Authorization.StrongIds;
@@ -112,6 +113,12 @@ public sealed class RepositoryJobsTests : IDisposable
         Assert.True(await tags.UpdateAsync(tag with { Title = "Newest" }, new UserId(9)));
         var stored = await tags.GetByIdAsync(new TagModelKey { Scope = "Shop", Code = "NEW" });
         Assert.Equal(("Newest", 7, tag.DCre, 9), (stored.Title, stored.UCre, stored.DCre, stored.UMaj));
+
+        // A write that fails still closes its session, so the user's identifier does not outlive it.
+        await Assert.ThrowsAnyAsync<DbException>(() => tags.InsertWithPkAsync(tag, new UserId(5)));
+        Assert.Null(await tags.GetSessionUserAsync());
+        await Assert.ThrowsAnyAsync<DbException>(() => tags.UpdateAsync(tag with { Title = null }, new UserId(5)));
+        Assert.Null(await tags.GetSessionUserAsync());
     }
 
     [Fact]
@@ -174,6 +181,7 @@ public sealed class RepositoryJobsTests : IDisposable
         await archive.InsertAsync(new ProductModel { Name = "Old pen", Price = 1 });
         Assert.Equal(["Old pen"], (await archive.GetAllAsync()).Select(p => p.Name));
         Assert.Equal(["Pen"], (await products.GetAllAsync()).Select(p => p.Name));
+        Assert.Equal(["dbo.Product: Old pen"], (await archive.GetOriginsAsync()).Select(r => (string)$"{r.Origin}: {r.Name}"));
         products.RollbackTransaction(transaction);
 
         archive.DetachExternalTransaction();

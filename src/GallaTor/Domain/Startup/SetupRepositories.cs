@@ -113,8 +113,9 @@ public static class SetupRepositories
     }
 
     /// <summary>
-    /// Returns the only interface reached exactly once in the whole interface graph whose full name
-    /// does not start with "GallaTor"; returns null when there are zero or several.
+    /// Returns the only interface reached exactly once in the whole interface graph that extends
+    /// <see cref="IRepository"/> and whose full name does not start with "GallaTor"; returns null when
+    /// there are zero or several.
     /// </summary>
     private static Type? GetRepositoryMainInterface(Type repository)
     {
@@ -129,7 +130,8 @@ public static class SetupRepositories
         // An interface reached through two paths gets a count of 2 and drops out. For example, if
         // IFooRepo is implemented directly and also inherited by another implemented interface, it
         // counts 2.
-        var mainInterfaces=ifScan.Where(x => x.Value==1).Where(x=> !x.Key.ToString().StartsWith("GallaTor", StringComparison.Ordinal)).Select(x=>x.Key).ToList();
+        var mainInterfaces=ifScan.Where(x => x.Value==1).Where(x=> !x.Key.ToString().StartsWith("GallaTor", StringComparison.Ordinal))
+            .Where(x=> x.Key.IsAssignableTo(typeof(IRepository))).Select(x=>x.Key).ToList();
         
         if(mainInterfaces.Count==1)
             return mainInterfaces[0];
