@@ -177,7 +177,7 @@ public class DapperDBWorker : IDapperDbTransaction
     /// </summary>
     public void SetSessionContext(string key, object? value)
     {
-        Connection.Execute(new CommandDefinition("EXEC sp_set_session_context @key, @value;", new { key, value }, Transaction));
+        Connection.Execute(Command("EXEC sp_set_session_context @key, @value;", new { key, value }, CancellationToken.None));
     }
 
     /// <summary>
