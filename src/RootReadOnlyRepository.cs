@@ -379,12 +379,12 @@ namespace GallaTor.Data.Repositories
             // No matching row yields null from QuerySingleOrDefault; more than one matching row
             // makes it throw. Whatever comes back, null included, is passed as is to
             // BuildDataModel.
-            dynamic? dynManyIntallations = await DB.QuerySingleOrDefaultAsync(
+            dynamic? dynamicValue = await DB.QuerySingleOrDefaultAsync(
                 RewriteSqlTableName(sqlQueryInfo.SqlText),
                 sqlQueryInfo.QueryParameters,
                 cancellationToken: cancellationToken
             );
-            return BuildDataModel(dynManyIntallations);
+            return BuildDataModel(dynamicValue);
         }
 
         /// <summary>

@@ -430,9 +430,9 @@ sealed public class TableMapping<TEntity, TEntityKey> where TEntity : IEntity wh
     /// Populate <see cref="ExpandoObject"/> instance with <paramref name="fields"/> and <paramref name="model"/>.
     /// </summary>
     /// <param name="fields">Fields transformed to <see cref="ExpandoObject"/> instance.</param>
-    /// <param name="expendo"><see cref="ExpandoObject"/> instance to populate.</param>
-    /// <param name="model">Model used to fill the <paramref name="expendo"/> instance.</param>
-    private static void PopulateDynamicParameters(IEnumerable<string> fields, dynamic expendo, object model)
+    /// <param name="expando"><see cref="ExpandoObject"/> instance to populate.</param>
+    /// <param name="model">Model used to fill the <paramref name="expando"/> instance.</param>
+    private static void PopulateDynamicParameters(IEnumerable<string> fields, dynamic expando, object model)
     {
         if (fields is null)
         {
@@ -441,7 +441,7 @@ sealed public class TableMapping<TEntity, TEntityKey> where TEntity : IEntity wh
 
         // An ExpandoObject is also a dictionary of name to value, which is how the prefixed
         // parameter names are added one by one.
-        IDictionary<string, dynamic?> dynamicField = expendo;
+        IDictionary<string, dynamic?> dynamicField = expando;
 
         foreach (var field in fields)
         {
