@@ -1,4 +1,3 @@
-using GallaTor.Data;
 using GallaTor.Mapping;
 using Microsoft.Extensions.Logging;
 using System;

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using GallaTor.Data.Constructs;
 using GallaTor.Data.DataWorkers;
-using GallaTor.Data.Repositories;
 using GallaTor.Domain.DataModels;
 using GallaTor.Domain.Entities;
 using GallaTor.Domain.Repositories;

@@ -1,4 +1,3 @@
-using GallaTor.Data;
 using GallaTor.Domain.DataModels;
 using GallaTor.Domain.Entities;
 

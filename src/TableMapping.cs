@@ -571,7 +571,7 @@ sealed public class TableMapping<TEntity, TEntityKey> where TEntity : IEntity wh
 
         // The key type's own properties are read, so the id passed in must expose every mapped key
         // property by name.
-        TableMapping<TEntity, TEntityKey>.PopulateDynamicParameters(_pkFieldMapping, model, id);
+        PopulateDynamicParameters(_pkFieldMapping, model, id);
 
         return model;
     }
@@ -585,7 +585,7 @@ sealed public class TableMapping<TEntity, TEntityKey> where TEntity : IEntity wh
     {
         var model = new ExpandoObject();
 
-        TableMapping<TEntity, TEntityKey>.PopulateDynamicParameters(_fieldMapping!, model, entity);
+        PopulateDynamicParameters(_fieldMapping!, model, entity);
 
         return model;
     }
@@ -603,8 +603,8 @@ sealed public class TableMapping<TEntity, TEntityKey> where TEntity : IEntity wh
 
         // Key values are read from the entity by the key type's property names, so the entity must
         // also expose those names, or the missing ones are sent as null.
-        TableMapping<TEntity, TEntityKey>.PopulateDynamicParameters(_pkFieldMapping, model, entity);
-        TableMapping<TEntity, TEntityKey>.PopulateDynamicParameters(_fieldMapping!, model, entity);
+        PopulateDynamicParameters(_pkFieldMapping, model, entity);
+        PopulateDynamicParameters(_fieldMapping!, model, entity);
 
         return model;
     }

@@ -24,7 +24,7 @@ public static class SetupRepositories
     {
         // With no filters given, a single "*.*" pattern is used so every assembly beside this
         // library is scanned.
-        if(assemblyNameFilters.Length==0)assemblyNameFilters=[..assemblyNameFilters,"*.*"];
+        if(assemblyNameFilters.Length==0)assemblyNameFilters=["*.*"];
 
         var logger = loggerFactory.CreateLogger("RegisterRepositories");
         if (logger.IsEnabled(LogLevel.Information))
