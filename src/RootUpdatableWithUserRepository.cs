@@ -55,7 +55,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         {
             // "UserID" is the key under which the identifier is stored. Any reader of the session
             // context must use this exact spelling, so changing it here would stop the attribution.
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             // The base operation runs inside the session just opened, so it sees the "UserID" value
             // set above.
@@ -78,7 +78,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertAsync(entity, cancellationToken);
         }
@@ -97,7 +97,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertGetKeyAsync(dataModel, cancellationToken);
         }
@@ -113,7 +113,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertGetKeyAsync(entity, cancellationToken);
         }
@@ -133,7 +133,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertGetDataModelAsync(dataModel, cancellationToken);
         }
@@ -149,7 +149,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertGetDataModelAsync(entity, cancellationToken);
         }
@@ -168,7 +168,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertManyAsync(dataModels, cancellationToken);
         }
@@ -184,7 +184,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertManyAsync(entities, cancellationToken);
         }
@@ -203,7 +203,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertWithPkAsync(dataModel, cancellationToken);
         }
@@ -219,7 +219,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertWithPkAsync(entity, cancellationToken);
         }
@@ -238,7 +238,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertGetDataModelWithPkAsync(dataModel, cancellationToken);
         }
@@ -254,7 +254,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertGetDataModelWithPkAsync(entity, cancellationToken);
         }
@@ -273,7 +273,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertManyWithPkAsync(dataModels, cancellationToken);
         }
@@ -289,7 +289,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalInsertManyWithPkAsync(entities, cancellationToken);
         }
@@ -309,7 +309,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalUpdateAsync(dataModel, cancellationToken);
         }
@@ -325,7 +325,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalUpdateAsync(entity, cancellationToken);
         }
@@ -345,7 +345,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalUpdateGetDataModelAsync(dataModel, cancellationToken);
         }
@@ -361,7 +361,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalUpdateGetDataModelAsync(entity, cancellationToken);
         }
@@ -380,7 +380,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalUpdateManyAsync(dataModels, cancellationToken);
         }
@@ -396,7 +396,7 @@ public abstract class RootUpdatableWithUserRepository<TDataModel, TDataModelKey,
         var session = await DB.StartDbSessionAsync(cancellationToken);
         try
         {
-            DB.SetSessionContext("UserID", userId.UsrId);
+            DB.SetSessionContext(Constants.SESSION_USER_ID, userId.UsrId);
 
             return await base.InternalUpdateManyAsync(entities, cancellationToken);
         }
