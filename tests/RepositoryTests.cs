@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Repositories.Tests;
 
-public sealed class RepositoryJobsTests : IDisposable
+public sealed class RepositoryTests : IDisposable
 {
     private readonly StandInServices _services = new();
 
